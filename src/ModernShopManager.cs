@@ -519,7 +519,7 @@ namespace DefaultNamespace.ModernShop
 
         private string GetPrice(Acme.Market.IAPItem iap)
         {
-            return null;
+            return _market.GetPrice(iap.Uid);
         }
 
         private void OnFreeSuperboxClick(string uid)
@@ -762,7 +762,6 @@ namespace DefaultNamespace.ModernShop
                 if (reward.Product.Uid.Equals("Dublon"))
                 {
                     _dublonSignals.DublonAdd.Fire(reward.Amount, "gameover.purchase");
-                    _advertise.DisableAdvertise();
                 }
             }
         }
@@ -911,7 +910,7 @@ namespace DefaultNamespace.ModernShop
 
         public string GetCost(string marketUid)
         {
-            return null;
+            return _market.GetPrice(marketUid);
         }
         #endregion
 

@@ -48,7 +48,7 @@ namespace DefaultNamespace.ModernShop
                 {
                     _timer.Activate();
                     _button.Deactivate();
-                    var text = TimeUtil.GetHMSFromSecons(difference);
+                    var text = TimeUtil.GetHMSFromSecons(difference / System.TimeSpan.TicksPerSecond);
                     _timer.text = text;
                 }
 

@@ -1,0 +1,6 @@
+namespace DefaultNamespace.ModernShop.Other
+{
+    public class BackpackExtender
+    {
+    }
+}

@@ -1,0 +1,15 @@
+namespace DefaultNamespace.ModernShop
+{
+    public enum TypeModernShopCell
+    {
+        Small,
+        Big,
+        OneItem,
+        Timer,
+        Appwall,
+        RandomSmall,
+        SuperBox,
+        SuperBoxFree,
+        SmallFree
+    }
+}
