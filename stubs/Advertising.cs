@@ -6,13 +6,14 @@ namespace Advertising
 {
     public class AdvertiseShow
     {
-        public static bool Offline;
-
         public bool Disabled { get; private set; }
 
+        /// <summary>
+        /// This machine counts as online.
+        /// </summary>
         public static bool NoInternet()
         {
-            return Offline;
+            return false;
         }
 
         public void DisableAdvertise()

@@ -95,6 +95,7 @@ namespace Tests
             Assert.Contains("maxhealth_image\n          button [button]\n          price \"15\"", lines[1]);
             Assert.Contains("image <iap_starter>", lines[2]);
             Assert.DoesNotContain("BIG_PACK", Screen);
+            Assert.DoesNotContain("video", Screen);
             Do("click FREE");
             Assert.Contains("OFFER.DUBLONS_VIDEO\"\n          video", Screen);
             Assert.Contains("buttonName \"Watch\"\n          button [button]", Screen);
@@ -245,10 +246,14 @@ namespace Tests
             _host.Open("Free");
             Do("click OFFER.RESOURCES_VIDEO");
             Assert.Equal("ResourcesForVideo", ((YesNoPopupManager.Data)LastWindow).Uid);
-            Do("yes");
-            var pick = Get<MailManager>().GetMessages().Single();
-            Assert.InRange(pick.Quantity, 1, pick.Item == "Wood" ? 10 : 8);
-            Assert.Contains(pick.Item, new[] { "Wood", "Stone" });
+            for (var i = 0; i < 20; i++)
+            {
+                Do("yes", "click FREE", "click OFFER.RESOURCES_VIDEO");
+            }
+            var picks = Get<MailManager>().GetMessages();
+            Assert.All(picks, x => Assert.InRange(x.Quantity, 1, x.Item == "Wood" ? 10 : 8));
+            Assert.Equal(2, picks.Select(x => x.Item).Distinct().Count());
+            Assert.True(picks.Select(x => x.Quantity).Distinct().Count() > 2);
         }
 
         [Fact]
@@ -323,7 +328,10 @@ namespace Tests
         public void CloseHidesTheShopAndResumes()
         {
             _host.Open();
-            Do("click $0.99", "close", "click FREE");
+            Get<global::Other.Loading>().Run();
+            Do("close");
+            Get<ModernShopView>().transform.GetChild(0).GetChild(1).GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+            Assert.DoesNotContain("selected", Tab(1));
             Assert.Null(Get<ModernShopView>().transform.parent);
             Assert.False(Get<ModernShopView>().gameObject.activeSelf);
             Assert.False(Get<PauseSettings>().Paused);
