@@ -122,9 +122,12 @@ namespace DefaultNamespace.ModernShop
             _lines = lines;
         }
 
+        /// <summary>
+        /// Only the rows made here go; rows received from another window stay.
+        /// </summary>
         public void DestroyLines()
         {
-            Array.ForEach(_lines, Destroy);
+            Array.ForEach(Array.FindAll(_lines, x => x.transform.parent == _offers.transform), Destroy);
             _lines = new GameObject[0];
         }
 
