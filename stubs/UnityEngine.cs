@@ -19,6 +19,10 @@ namespace UnityEngine
         public static void Destroy(Object obj)
         {
             var gameObject = obj is Component component ? component.gameObject : (GameObject)obj;
+            foreach (var child in gameObject.transform.Children)
+            {
+                Destroy(child.gameObject);
+            }
             gameObject.transform.SetParent(null);
             GameObject.All.Remove(gameObject);
         }
