@@ -93,7 +93,7 @@ namespace DefaultNamespace.ModernShop
         
         private List<TypeModernShopRubric> _types;
         public Acme.Market.IAPItem _lastIap;
-        private ModernShopView.Thing _thing;
+        private readonly Dictionary<string, ModernShopView.Thing> _things = new Dictionary<string, ModernShopView.Thing>();
         private Action _succesfulBuy;
 
         public ModernShopManager(ModernShopView view, ModernShopData data, LocalizationManager localization, IAPsDataBase iaPsData,
@@ -156,7 +156,7 @@ namespace DefaultNamespace.ModernShop
             CreateRubrics();
             SetMailCounter();
             ScoreWidthCells();
-            _view.Listen(OnRubricClick, _data.GetRubricNames());
+            _view.Listen(OnRubricClick, _data.GetRubricNames().Where((x, i) => _types[i] != TypeModernShopRubric.ShopInCraft).ToList());
             SetNeedRubric();
             OpenRubric(_lastOpenRubric);
         }
@@ -213,10 +213,10 @@ namespace DefaultNamespace.ModernShop
                 // This static flag keeps the Free rubric's red mark hidden on later rebuilds,
                 // because SetRubricImprovements reads it.
                 RedMarkerForModernShopManager.FreeRubricClicked = true;
-                _view.SetRedMarkOnRubric(index, false);
+                _view.SetRedMarkOnRubric(ButtonIndex(index), false);
             }
             _lastOpenRubric = index;
-            _view.SelectRubric(index);
+            _view.SelectRubric(ButtonIndex(index));
             _view.DestroyCells();
             if (index == _indexMailButton)
             {
@@ -360,9 +360,9 @@ namespace DefaultNamespace.ModernShop
                     // fixed price of 15, and OnCellClick treats it as health bought for dublons.
                     if (cellsData[j].Uid.Equals("random_simple_resources"))
                     {
-                        // This picks the random item stored in _thing. A later ResourcesFree click
-                        // grants whatever was picked on the last draw.
-                        GenerateRandomThing(items, quantity);
+                        // This picks the random item stored under the offer's uid. A later
+                        // ResourcesFree click on that uid grants what was picked on its last draw.
+                        GenerateRandomThing(iap.Uid, items, quantity);
                         _view.Create<ModernShopSmallCellView>(i).MainSet(new ModernShopBaseCellView.Data()
                         {
                             Name = name,
@@ -451,7 +451,7 @@ namespace DefaultNamespace.ModernShop
                             amountCellInThisRow += 2;
                             break;
                         case TypeModernShopCell.RandomSmall:
-                            GenerateRandomThing(items, quantity);
+                            GenerateRandomThing(iap.Uid, items, quantity);
                             _view.Create<ModernShopSmallCellView>(i).MainSet(new ModernShopBaseCellView.Data()
                             {
                                 Name = name,
@@ -507,14 +507,14 @@ namespace DefaultNamespace.ModernShop
             }
         }
 
-        private void GenerateRandomThing(List<Item> items, List<int> quantity)
+        private void GenerateRandomThing(string uid, List<Item> items, List<int> quantity)
         {
             // Range(int, int) excludes its upper bound, so any reward index can be picked. The
             // amount falls between 1 and the reward's amount, inclusive. With quantity 5, the
             // amount is 1 to 5. An empty reward list makes quantity[index] throw.
             var index = UnityEngine.Random.Range(0, items.Count);
             var amount = UnityEngine.Random.Range(1, quantity[index] + 1);
-            _thing = new ModernShopView.Thing(items[index], amount);
+            _things[uid] = new ModernShopView.Thing(items[index], amount);
         }
 
         private string GetPrice(Acme.Market.IAPItem iap)
@@ -529,7 +529,7 @@ namespace DefaultNamespace.ModernShop
 
         /// <summary>
         /// The callback is stored and runs once, only on a successful OnBuyComplete, and is then
-        /// cleared.
+        /// cleared. A failed purchase clears it too.
         /// </summary>
         public void Buy(string marketUid, Action onSuccesful=null)
         {
@@ -594,14 +594,14 @@ namespace DefaultNamespace.ModernShop
                     ((AdSDKController) _advertiseManager.Controller).ShowAppwall(placement, OnAppWall);
                     break;
                 case IAPsType.ResourcesFree:
-                    // The reward is rebuilt from the random pick stored in _thing, not from the
+                    // The reward is rebuilt from the random pick stored under its uid, not from the
                     // goods entry.
                     goods = new Goods(string.Empty, 0, true, new Valuable[]
                     {
                         new Valuable()
                         {
-                            Product = new Product(_thing.Item.Uid.Uid),
-                            Amount = _thing.Quantity
+                            Product = new Product(_things[marketUid].Item.Uid.Uid),
+                            Amount = _things[marketUid].Quantity
                         }
                     });
                     ForVideo(goods, "ResourcesForVideo", false);
@@ -815,6 +815,7 @@ namespace DefaultNamespace.ModernShop
         {
             Debug.Log("облом покупки");
             _loading.Stop();
+            _succesfulBuy = null;
         }
 
         public void Unlisten()
@@ -835,8 +836,8 @@ namespace DefaultNamespace.ModernShop
             
             for (var i = 0; i < names.Count; i++)
             {
-                // ShopInCraft rubrics get no button, but index i still counts them. Later button
-                // indexes may therefore not match view button positions.
+                // ShopInCraft rubrics get no button, but index i still counts them, so the view
+                // is given ButtonIndex(i).
                 if (_types[i] == TypeModernShopRubric.ShopInCraft)
                 {
                     continue;
@@ -854,11 +855,11 @@ namespace DefaultNamespace.ModernShop
                     _indexFreeButton = i;
                 }
                 
-                SetRubricImprovements(i, names[i]);
+                SetRubricImprovements(ButtonIndex(i), names[i]);
 
                 if (_types[i] == TypeModernShopRubric.Soon)
                 {
-                    _view.SetRubricSoon(i, _localization.Get("Rubric", "Soon").ToUpper());
+                    _view.SetRubricSoon(ButtonIndex(i), _localization.Get("Rubric", "Soon").ToUpper());
                 }
             }
         }
@@ -885,9 +886,14 @@ namespace DefaultNamespace.ModernShop
             {
                 return;
             }
-            _view.SetMailCounter(_indexMailButton, _mailManager.CountMessages());
+            _view.SetMailCounter(ButtonIndex(_indexMailButton), _mailManager.CountMessages());
         }
         
+        private int ButtonIndex(int index)
+        {
+            return index - _types.Take(index).Count(x => x == TypeModernShopRubric.ShopInCraft);
+        }
+
         private void DestroyRubrics()
         {
             _view.DestroyRubricButtons();

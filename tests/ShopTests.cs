@@ -73,6 +73,9 @@ namespace Tests
         [Fact]
         public void ClickingATabSwitchesRubric()
         {
+            var rubrics = Get<ModernShopData>().Rubrics;
+            rubrics.Insert(1, rubrics.Last());
+            rubrics.RemoveAt(rubrics.Count - 1);
             _host.Open();
             Do("click FREE");
             Assert.Contains("selected", Tab(1));
@@ -176,17 +179,20 @@ namespace Tests
         public void PaidPurchaseGrantsRewardsOnceAndUnpaidOnlyStopsLoading()
         {
             _host.Open();
+            var calls = 0;
             Do("click $4.99");
+            _host.Shop.Buy("starter_pack", () => calls++);
             Assert.False(Get<global::Other.Loading>().Running);
             Assert.Equal(20, Get<DublonSignals>().Balance);
             Assert.Equal(0, Get<MailManager>().CountMessages());
             Get<MarketController>().Answer = Response.Ok;
-            var calls = 0;
+            Do("click $0.99");
+            Assert.Equal(0, calls);
             _host.Shop.Buy("starter_pack", () => calls++);
             _host.Shop.Buy("dublons_small");
             Assert.Equal(1, calls);
             Assert.False(Get<global::Other.Loading>().Running);
-            Assert.Equal(170, Get<DublonSignals>().Balance);
+            Assert.Equal(270, Get<DublonSignals>().Balance);
             Assert.Equal("Axe", Get<MailManager>().GetMessages().Single().Item);
             Assert.True(Get<AdvertiseShow>().Disabled);
             Assert.True(((PurchasePopupManager.PurchasePopupValue)LastWindow).IsCurrency);
@@ -243,6 +249,8 @@ namespace Tests
         [Fact]
         public void RandomResourcesMailTheDrawnPick()
         {
+            Get<IAPsDataBase>().Items.Add(new IAPItem { Uid = "axe_video", Type = IAPsType.ResourcesFree, name_lang_key = "Offer.axe_video", Icon_id = "iap_axe", Rewards = { new Valuable { Product = new Product("Axe"), Amount = 1 } } });
+            Get<ModernShopData>().Rubrics[1].Cells.Add(new ModernShopCell { Uid = "axe_video", Type = TypeModernShopCell.RandomSmall, Line = 1 });
             _host.Open("Free");
             Do("click OFFER.RESOURCES_VIDEO");
             Assert.Equal("ResourcesForVideo", ((YesNoPopupManager.Data)LastWindow).Uid);
