@@ -379,8 +379,7 @@ namespace DefaultNamespace.ModernShop
                     switch (typeModernCell)
                     {
                         case TypeModernShopCell.Small:
-                            var mcv = _view.Create<ModernShopSmallCellView>(i);
-                            mcv.MainSet(new ModernShopBaseCellView.Data()
+                            _view.Create<ModernShopSmallCellView>(i).MainSet(new ModernShopBaseCellView.Data()
                             {
                                 Name = name,
                                 Description = description,
